@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 using UnityEngine;
-using DG.Tweening;
 
 public class GameStateManager : Singleton<GameStateManager>
 {

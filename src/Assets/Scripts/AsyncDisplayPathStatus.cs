@@ -1,0 +1,7 @@
+public enum AsyncDisplayPathStatus
+{
+    Idle,
+    Working,
+    Found,
+    NotFound
+}

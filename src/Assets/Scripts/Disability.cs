@@ -1,0 +1,12 @@
+[System.Flags]
+public enum Disability
+{
+}
+
+public enum DisabilityProblemSeverity
+{
+}
+
+public enum DisabilityProblemEvent
+{
+}

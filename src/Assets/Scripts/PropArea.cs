@@ -1,0 +1,7 @@
+using UnityEngine;
+
+// Room that must stay clear around a prop
+public class PropArea : MonoBehaviour
+{
+    public Vector3 size;
+}

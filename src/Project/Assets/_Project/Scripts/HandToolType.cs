@@ -1,0 +1,6 @@
+public enum HandToolType
+{
+    CreatingWalls,
+    PlacingObjects,
+    InteractingMode
+}

@@ -1,0 +1,6 @@
+[System.Flags]
+public enum CHandType
+{
+    Left = 1,
+    Right = 2
+}
