@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -8,9 +9,10 @@ using Xunit;
 // Starts the example's scene with its own save folder; commands drive it as on the example's input
 public static class Start
 {
-    public static void Scene()
+    public static void Scene(bool keepSaves = false)
     {
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "room-designer-tests", Path.GetRandomFileName());
+        if (!keepSaves)
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "room-designer-tests", Path.GetRandomFileName());
         Host.log.Clear();
         global::Scene.Build();
         Run("frames 1");
@@ -22,7 +24,14 @@ public static class Start
             Commands.Run(line);
     }
 
-    public static void NoErrors() => Assert.Empty(Host.log.Where(l => l.StartsWith("Error")));
+    // Points the mouse at a place in the world, through the desktop camera
+    public static void MouseAt(Vector3 world)
+    {
+        Vector3 screen = HandToolManagerDesktop.instance.desktopCamera.WorldToScreenPoint(world);
+        Run(FormattableString.Invariant($"mouse {screen.x} {screen.y}"));
+    }
+
+    public static void NoErrors() => Assert.DoesNotContain(Host.log, l => l.StartsWith("Error"));
 
     public static GameObject Find(string name) => Host.rootObjects.SelectMany(r => r.GetComponentsInChildren<Transform>()).FirstOrDefault(t => t.name == name)?.gameObject;
 }

@@ -12,6 +12,7 @@ namespace UnityEngine
     public static class Host
     {
         internal static List<GameObject> objects = new List<GameObject>();
+        internal static List<Object> doomed = new List<Object>();
         static Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
         public static List<string> log = new List<string>();
@@ -36,6 +37,18 @@ namespace UnityEngine
             foreach (var script in scripts)
                 if (Runs(script) && script.started)
                     Send(script, "Update");
+            DestroyDoomed();
+        }
+
+        static void DestroyDoomed()
+        {
+            while (doomed.Count > 0)
+            {
+                var batch = doomed.ToArray();
+                doomed.Clear();
+                foreach (var obj in batch)
+                    Object.DestroyImmediate(obj);
+            }
         }
 
         public static void Quit()
@@ -49,6 +62,7 @@ namespace UnityEngine
         {
             foreach (var root in rootObjects)
                 Object.Destroy(root);
+            DestroyDoomed();
         }
 
         public static void SetMouse(float x, float y) => Input.mousePosition = new Vector3(x, y, 0);

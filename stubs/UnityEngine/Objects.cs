@@ -10,7 +10,7 @@ namespace UnityEngine
 {
     public class Object
     {
-        internal bool destroyed;
+        internal bool destroyed, doomed;
         string objectName = "";
 
         public virtual string name { get => objectName; set => objectName = value; }
@@ -102,17 +102,27 @@ namespace UnityEngine
             return value;
         }
 
+        // As in Unity, the object goes at the end of the frame
         public static void Destroy(Object obj)
+        {
+            if (obj && !obj.doomed)
+            {
+                obj.doomed = true;
+                Host.doomed.Add(obj);
+            }
+        }
+
+        public static void DestroyImmediate(Object obj)
         {
             if (!obj)
                 return;
             if (obj is GameObject go)
             {
                 for (int i = go.transform.children.Count - 1; i >= 0; i--)
-                    Destroy(go.transform.children[i].gameObject);
+                    DestroyImmediate(go.transform.children[i].gameObject);
                 foreach (var component in go.components.ToArray())
                     if (!(component is Transform))
-                        Destroy(component);
+                        DestroyImmediate(component);
                 go.transform.Attach(null);
                 Host.objects.Remove(go);
                 go.transform.destroyed = true;
@@ -125,8 +135,6 @@ namespace UnityEngine
             }
             obj.destroyed = true;
         }
-
-        public static void DestroyImmediate(Object obj) => Destroy(obj);
 
         public static T FindObjectOfType<T>() where T : Object
         {
@@ -152,6 +160,7 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.parentTransform == null || transform.parentTransform.gameObject.activeInHierarchy);
+        internal bool Doomed => doomed || (transform.parentTransform != null && transform.parentTransform.gameObject.Doomed);
 
         public GameObject() : this("New Game Object") { }
 

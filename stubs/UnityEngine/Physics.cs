@@ -92,7 +92,8 @@ namespace UnityEngine
     {
         static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
-        static Collider[] Colliders() => Host.objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<Collider>()).Where(c => c.enabled).ToArray();
+        // What is to be destroyed at the end of the frame is no longer queried
+        static Collider[] Colliders() => Host.objects.Where(o => o.activeInHierarchy && !o.Doomed).SelectMany(o => o.components.OfType<Collider>()).Where(c => c.enabled && !c.doomed).ToArray();
 
         internal static void Step()
         {
