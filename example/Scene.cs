@@ -126,6 +126,8 @@ public static class Scene
         actions.action = SwitchActions.SwitchAction.ToggleTarget;
 
         scene.SetActive(true);
+        // The scene starts with its first frame, before any input
+        Host.Step();
     }
 
     static GameObject Make(string name, GameObject parent, Vector3 position)

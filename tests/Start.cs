@@ -15,7 +15,6 @@ public static class Start
             Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "room-designer-tests", Path.GetRandomFileName());
         Host.log.Clear();
         global::Scene.Build();
-        Run("frames 1");
     }
 
     public static void Run(params string[] lines)

@@ -27,14 +27,19 @@ namespace UnityEngine
             Input.NextFrame();
             frameStarted?.Invoke();
             Physics.Step();
-            var scripts = Scripts();
-            foreach (var script in scripts)
-                if (Runs(script) && !script.started)
-                {
-                    script.started = true;
-                    Send(script, "Start");
-                }
-            foreach (var script in scripts)
+            // Scripts made in a Start are started in the same frame
+            bool starting = true;
+            while (starting)
+            {
+                starting = false;
+                foreach (var script in Scripts())
+                    if (Runs(script) && !script.started)
+                    {
+                        script.started = starting = true;
+                        Send(script, "Start");
+                    }
+            }
+            foreach (var script in Scripts())
                 if (Runs(script) && script.started)
                     Send(script, "Update");
             DestroyDoomed();
