@@ -14,6 +14,9 @@ namespace UnityEngine
         internal static List<GameObject> objects = new List<GameObject>();
         static Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
+        internal static bool updating;
+        internal static List<Object> destroying = new List<Object>();
+
         public static List<string> log = new List<string>();
         public static event Action frameStarted;
 
@@ -23,6 +26,7 @@ namespace UnityEngine
         public static void Step()
         {
             Time.time += Time.deltaTime;
+            updating = true;
             Input.NextFrame();
             frameStarted?.Invoke();
             Physics.Step();
@@ -36,6 +40,10 @@ namespace UnityEngine
             foreach (var script in scripts)
                 if (Runs(script) && script.started)
                     Send(script, "Update");
+            updating = false;
+            foreach (var obj in destroying.ToArray())
+                Object.DestroyImmediate(obj);
+            destroying.Clear();
         }
 
         public static void Quit()

@@ -102,17 +102,26 @@ namespace UnityEngine
             return value;
         }
 
+        // As in Unity, an object destroyed in a frame goes once the frame's updates are done
         public static void Destroy(Object obj)
+        {
+            if (Host.updating)
+                Host.destroying.Add(obj);
+            else
+                DestroyImmediate(obj);
+        }
+
+        public static void DestroyImmediate(Object obj)
         {
             if (!obj)
                 return;
             if (obj is GameObject go)
             {
                 for (int i = go.transform.children.Count - 1; i >= 0; i--)
-                    Destroy(go.transform.children[i].gameObject);
+                    DestroyImmediate(go.transform.children[i].gameObject);
                 foreach (var component in go.components.ToArray())
                     if (!(component is Transform))
-                        Destroy(component);
+                        DestroyImmediate(component);
                 go.transform.Attach(null);
                 Host.objects.Remove(go);
                 go.transform.destroyed = true;
@@ -125,8 +134,6 @@ namespace UnityEngine
             }
             obj.destroyed = true;
         }
-
-        public static void DestroyImmediate(Object obj) => Destroy(obj);
 
         public static T FindObjectOfType<T>() where T : Object
         {
