@@ -66,8 +66,8 @@ public static class Scene
         managers.AddComponent<DesktopRaycaster>();
         managers.AddComponent<PropPathUpdater>();
         Make("Desktop Tools", scene, Vector3.zero).AddComponent<HandToolManagerDesktop>().desktopCamera = camera;
-        Make("VR Tools", scene, Vector3.zero).AddComponent<HandToolManagerVR>();
         Make("Virtual Menu", scene, Vector3.zero).AddComponent<VirtualMenu>().targetHand = CHandType.Left | CHandType.Right;
+        Make("VR Tools", scene, Vector3.zero).AddComponent<HandToolManagerVR>();
 
         var laser = Make("Laser Pointer", scene, Vector3.zero).AddComponent<LaserPointer>();
         laser.normalColor = Gradient(Color.white);
