@@ -87,13 +87,13 @@ public class Props : MonoBehaviour
 
     public static IOrderedEnumerable<KeyValuePair<float, Prop>> GetNearestSpawnedPropByType(PropType type, Vector3 pointInWorld, Disability disabilities)
     {
-        var propsWithDistances = new Dictionary<float, Prop>();
+        var propsWithDistances = new List<KeyValuePair<float, Prop>>();
         foreach (var prop in instance.spawnedProps)
         {
             if (prop.propTemplate.propType == type && (disabilities & prop.disability) != 0)
             {
                 float distance = Vector3.Distance(prop.transform.position, pointInWorld);
-                propsWithDistances.Add(distance, prop);
+                propsWithDistances.Add(new KeyValuePair<float, Prop>(distance, prop));
             }
         }
         return from pair in propsWithDistances orderby pair.Key ascending select pair;
@@ -101,13 +101,13 @@ public class Props : MonoBehaviour
 
     public static IOrderedEnumerable<KeyValuePair<float, Prop>> GetNearestSpawnedPropBySpecialType(SpecialPropType type, Vector3 pointInWorld, Disability disabilities)
     {
-        var propsWithDistances = new Dictionary<float, Prop>();
+        var propsWithDistances = new List<KeyValuePair<float, Prop>>();
         foreach (var prop in instance.spawnedProps)
         {
             if (prop.propTemplate.specialPropType == type && (disabilities & prop.disability) != 0)
             {
                 float distance = Vector3.Distance(prop.transform.position, pointInWorld);
-                propsWithDistances.Add(distance, prop);
+                propsWithDistances.Add(new KeyValuePair<float, Prop>(distance, prop));
             }
         }
         return from pair in propsWithDistances orderby pair.Key ascending select pair;
