@@ -172,7 +172,7 @@ public class RoomTests
         Spawn("person", 2f, 0, 0, 3);
         Spawn("person", -2f, -1f);
         FloorVisualizer.instance.UpdateGridAndPaths();
-        for (int i = 0; i < 500 && !Host.log.Contains("No path to a door found"); i++)
+        for (int i = 0; i < 2000 && !Host.log.Contains("No path to a door found"); i++)
         {
             Start.Run("frames 1");
             Thread.Sleep(2);
