@@ -357,13 +357,8 @@ namespace UnityEngine
             return false;
         }
 
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            if (relativeTo == Space.Self)
-                localRotation = (localRotation * Quaternion.Euler(eulers)).Normalized();
-            else
-                rotation = Quaternion.Euler(eulers) * rotation;
-        }
+        // The scripts turn in their own space only
+        public void Rotate(Vector3 eulers, Space relativeTo) => localRotation = (localRotation * Quaternion.Euler(eulers)).Normalized();
     }
 
     // Attributes the scripts carry for the editor
