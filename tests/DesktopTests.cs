@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -28,7 +29,7 @@ public class DesktopTests
         MenuClick("Meble");
         MenuClick(label);
         ClickAt(at);
-        return Object.FindObjectOfType<PropDeprecated>().gameObject;
+        return Start.Find("Ground").GetComponentInChildren<PropDeprecated>().gameObject;
     }
 
     static GameObject DrawWall(Vector3 from, Vector3 to)
@@ -153,6 +154,46 @@ public class DesktopTests
         Assert.Equal(new Vector3(-1f, 1.2f, 0).ToString(), wall.transform.position.ToString());
         Assert.Equal(2f, wall.transform.localScale.z, 3);
         Start.NoErrors();
+    }
+
+    [Fact]
+    public void InteractingModeAfterARedrawnWallRestoresTheProps()
+    {
+        Start.Scene();
+        DrawWall(new Vector3(-1f, 0, 1f), new Vector3(1f, 0, 1f));
+        ClickAt(new Vector3(1.04f, 1.2f, 0.95f));
+        ClickAt(new Vector3(-1f, 0, -1f));
+        var desk = Place("Biurko", new Vector3(0.5f, 0, 0.5f));
+        Start.Run("key Escape");
+        MenuClick("Tryb interaktywny");
+        Assert.Equal("Tryb interaktywny włączony", Object.FindObjectOfType<Tooltip>().tooltipText.text);
+        desk.transform.position += Vector3.up;
+        Start.Run("key Escape");
+        Assert.Equal("Tryb interaktywny wyłączony", Object.FindObjectOfType<Tooltip>().tooltipText.text);
+        Assert.Equal(new Vector3(0.5f, 0, 0.5f).ToString(), desk.transform.position.ToString());
+        Assert.Equal("Ground", desk.transform.parent.name);
+        Start.NoErrors();
+    }
+
+    // A new user's local application data folder does not exist yet; the saves still go under it
+    [Fact]
+    public void SavesGoUnderTheUsersDataWhereverTheStartIsRun()
+    {
+        string root = Path.Combine(Path.GetTempPath(), "room-designer-tests", Path.GetRandomFileName());
+        string home = Path.Combine(root, "home"), work = Path.Combine(root, "work");
+        Directory.CreateDirectory(home);
+        Directory.CreateDirectory(work);
+        var start = new ProcessStartInfo("dotnet", Path.Combine(System.AppContext.BaseDirectory, "Example.dll")) { WorkingDirectory = work, RedirectStandardInput = true, RedirectStandardOutput = true };
+        start.Environment["HOME"] = home;
+        start.Environment.Remove("XDG_DATA_HOME");
+        using (var example = Process.Start(start))
+        {
+            example.StandardInput.WriteLine("quit");
+            example.StandardOutput.ReadToEnd();
+            example.WaitForExit();
+        }
+        Assert.Empty(Directory.GetFileSystemEntries(work));
+        Assert.Single(Directory.GetFiles(home, "default_save.bin", SearchOption.AllDirectories));
     }
 
     [Fact]

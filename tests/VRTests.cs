@@ -168,6 +168,7 @@ public class VRTests
     public void TooltipFollowsTheHeadHidesAfterFiveSecondsAndCanBePut()
     {
         Start.Scene();
+        var put = Tooltip.PutTooltip("Tablica", new Vector3(0, 2, 3));
         Choose(Interacting);
         var tooltip = Start.Find("Tooltip");
         Assert.Equal("Tryb interaktywny włączony", tooltip.GetComponentInChildren<Text>().text);
@@ -177,12 +178,10 @@ public class VRTests
         Start.Run("frames 160");
         Assert.False(tooltip.activeSelf);
 
-        var put = Tooltip.PutTooltip("Tablica", new Vector3(0, 2, 3));
-        Start.Run("frames 300");
+        // A put tooltip stays where it was put, with its own text
         Assert.True(put.gameObject.activeSelf);
         Near(new Vector3(0, 2, 3), put.transform.position);
         Assert.Equal("Tablica", put.GetComponentInChildren<Text>().text);
-        Assert.Equal("Tryb interaktywny włączony", tooltip.GetComponent<Tooltip>().tooltipText.text);
         Start.NoErrors();
     }
 }

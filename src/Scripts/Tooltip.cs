@@ -23,7 +23,8 @@ public class Tooltip : MonoBehaviour
 
     void Awake ()
     {
-        playerTooltip = this;
+        if(playerTooltip == null)
+            playerTooltip = this;
     }
 
     void Start ()

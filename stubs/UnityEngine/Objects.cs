@@ -253,14 +253,20 @@ namespace UnityEngine
         internal GameObject go;
         internal bool awoken, started;
 
-        public GameObject gameObject => go;
-        public Transform transform => go.transform;
+        // As in Unity, a destroyed component's object can no longer be read
+        public GameObject gameObject => destroyed ? throw new MissingReferenceException(GetType().Name) : go;
+        public Transform transform => gameObject.transform;
         public override string name { get => go.name; set => go.name = value; }
 
         public T GetComponent<T>() => go.GetComponent<T>();
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
+    }
+
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string type) : base("The " + type + " was destroyed and is still read") { }
     }
 
     public class Behaviour : Component

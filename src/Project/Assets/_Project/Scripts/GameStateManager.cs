@@ -179,6 +179,8 @@ public class GameStateManager : Singleton<GameStateManager>
 
         foreach (var prop in spawnedProps)
         {
+            if (prop == null)
+                continue;
             savedPropTransforms.Add(prop, new STransform(prop.transform));
 
             foreach (var part in prop.parts)
