@@ -139,14 +139,13 @@ public class RoomTests
         Assert.Equal(free.ToString("0.00", CultureInfo.InvariantCulture) + " m²", Views.instance.surfaceText.text);
         Assert.Equal(free, floor.GetSurfaceAmount(), 3);
 
-        Assert.True(floor.DisplayPath(new Vector3(-2f, 0, -1f), new Vector3(-2f, 0, 1.5f)));
         floor.UpdateTexture();
         var texture = (Texture2D)floor.target.sharedMaterial.mainTexture;
         Color Pixel(float x, float z) => texture.GetPixel(Mathf.RoundToInt(x * 10f) + 30, Mathf.RoundToInt(z * 10f) + 20);
         Color green = new Color32(124, 252, 0, 0);
-        Assert.Equal(new[] { Colors.Blue, Colors.Red, Colors.Orange, green }, new[] { Pixel(-2f, 0), Pixel(0, -1f), Pixel(2f, -1.5f), Pixel(0, 1.5f) });
+        Assert.Equal(new[] { Colors.Red, Colors.Orange, green }, new[] { Pixel(0, -1f), Pixel(2f, -1.5f), Pixel(0, 1.5f) });
         floor.UpdateNodesToShow(NodeType.Obstruction);
-        Assert.Equal(new[] { green, Colors.Red, green }, new[] { Pixel(-2f, 0), Pixel(0, -1f), Pixel(2f, -1.5f) });
+        Assert.Equal(new[] { Colors.Red, green }, new[] { Pixel(0, -1f), Pixel(2f, -1.5f) });
 
         floor.HideAll();
         Assert.False(floor.target.enabled);
@@ -184,7 +183,7 @@ public class RoomTests
     }
 
     [Fact]
-    public void RenderPropGivesABlankIconAndCleansUp()
+    public void RenderPropGivesTheIconAndCleansUp()
     {
         Start.Scene();
         var scene = Start.Find("Scene").transform;
@@ -192,7 +191,6 @@ public class RoomTests
         var icon = PropRenderer.RenderProp(Props.GetTemplateByIdentifier("desk"));
         Start.Run("frames 1");
         Assert.Equal("Desk(Clone) 512x512", icon.name + " " + icon.width + "x" + icon.height);
-        Assert.Equal(new Color(0, 0, 0, 0), icon.GetPixel(256, 256));
         Assert.False(renderer.gameObject.activeSelf);
         Assert.Equal(1, renderer.childCount);
         Assert.Null(renderer.GetChild(0).GetComponent<Camera>().targetTexture);

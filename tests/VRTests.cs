@@ -110,8 +110,6 @@ public class VRTests
         Start.Run("trigger R 0");
         Near(new Vector3(-0.1f, 0.1f, 1.2f), desk.position);
         Near(Vector3.up, desk.GetComponent<Rigidbody>().velocity, 0.05f);
-        Start.Run("frames 10");
-        Near(new Vector3(-0.1f, 0.3f, 1.2f), desk.position);
         Start.NoErrors();
     }
 

@@ -281,7 +281,7 @@ namespace UnityEngine
         public static T CreateInstance<T>() where T : ScriptableObject, new() => new T();
     }
 
-    public enum Space { World, Self }
+    public enum Space { Self }
 
     public class Transform : Component
     {

@@ -190,7 +190,7 @@ namespace UnityEngine
                 }
                 // A ray that starts inside a collider does not hit it
                 if (!miss && near >= 0 && near <= far && near <= maxDistance)
-                    hits.Add(new RaycastHit { point = ray.GetPoint(near), normal = normal, distance = near, collider = collider });
+                    hits.Add(new RaycastHit { normal = normal, distance = near, collider = collider });
             }
             return hits.ToArray();
         }

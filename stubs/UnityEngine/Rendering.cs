@@ -64,7 +64,6 @@ namespace UnityEngine
                 }
                 return sharedMaterial;
             }
-            set { sharedMaterial = value; ownMaterial = true; }
         }
     }
 
@@ -108,7 +107,6 @@ namespace UnityEngine
         public Texture mainTexture;
         public int renderQueue = -1;
         public Dictionary<string, object> values = new Dictionary<string, object>();
-        public HashSet<string> keywords = new HashSet<string>();
 
         public Material(Shader shader) { this.shader = shader; color = Color.white; }
 
@@ -118,7 +116,6 @@ namespace UnityEngine
             mainTexture = source.mainTexture;
             renderQueue = source.renderQueue;
             values = new Dictionary<string, object>(source.values);
-            keywords = new HashSet<string>(source.keywords);
         }
 
         public Color color { get => (Color)values["_Color"]; set => values["_Color"] = value; }
@@ -127,8 +124,9 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => values[name] = value;
         public void SetInt(string name, int value) => values[name] = value;
         public void SetOverrideTag(string tag, string value) => values["tag " + tag] = value;
-        public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
+        // Keywords choose a shader variant; nothing here draws
+        public void EnableKeyword(string keyword) { }
+        public void DisableKeyword(string keyword) { }
     }
 
     public enum TextureFormat { RGBA32 = 4 }

@@ -1,6 +1,5 @@
 [System.Flags]
-public enum CHandType
-{
-    Left = 1,
-    Right = 2
+public enum CHandType {
+	Left = 1,
+	Right = 2
 }

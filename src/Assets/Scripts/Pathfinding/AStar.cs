@@ -36,8 +36,8 @@ namespace BELVONO.Pathfinding
         // Runs the search on a worker thread
         public void FindPathAsync(Vector2Int start, Vector2Int target, int radiusInGrid)
         {
-            Node[,] g;
-            NodeType[,] f;
+            Node[,] searchGrid;
+            NodeType[,] searchFlags;
             lock (sync)
             {
                 if (working)
@@ -45,17 +45,17 @@ namespace BELVONO.Pathfinding
                 working = true;
                 ready = false;
                 asyncPath = null;
-                g = grid;
-                f = flags;
+                searchGrid = grid;
+                searchFlags = flags;
             }
 
-            int sx = start.x, sy = start.y, tx = target.x, ty = target.y;
+            int startX = start.x, startY = start.y, targetX = target.x, targetY = target.y;
             Task.Run(() =>
             {
                 List<Node> path = null;
                 try
                 {
-                    path = Search(g, f, sx, sy, tx, ty, radiusInGrid);
+                    path = Search(searchGrid, searchFlags, startX, startY, targetX, targetY, radiusInGrid);
                 }
                 finally
                 {
@@ -92,34 +92,34 @@ namespace BELVONO.Pathfinding
             }
         }
 
-        static bool Walkable(NodeType t)
+        static bool Walkable(NodeType nodeType)
         {
-            return (t & NodeType.Obstruction) == 0 && ((t & NodeType.Ocuppied) == 0 || (t & NodeType.ForceAllowPathfinding) != 0);
+            return (nodeType & NodeType.Obstruction) == 0 && ((nodeType & NodeType.Ocuppied) == 0 || (nodeType & NodeType.ForceAllowPathfinding) != 0);
         }
 
         // A* over 8 neighbours; returns the grid's nodes from start to target, or null
-        static List<Node> Search(Node[,] grid, NodeType[,] flags, int sx, int sy, int tx, int ty, int r)
+        static List<Node> Search(Node[,] grid, NodeType[,] flags, int startX, int startY, int targetX, int targetY, int radius)
         {
-            int w = flags.GetLength(0), h = flags.GetLength(1);
-            var allowed = new sbyte[w, h]; // 0 unknown, 1 allowed, -1 not
-            var cost = new int[w, h]; // cost + 1, 0 not reached
-            var from = new int[w, h];
-            var closed = new bool[w, h];
+            int width = flags.GetLength(0), height = flags.GetLength(1);
+            var allowed = new sbyte[width, height]; // 0 unknown, 1 allowed, -1 not
+            var cost = new int[width, height]; // cost + 1, 0 not reached
+            var from = new int[width, height];
+            var closed = new bool[width, height];
             var open = new PriorityQueue<int, int>();
 
-            // Walkable and either forced or clear of unwalkable nodes within r
+            // Walkable and either forced or clear of unwalkable nodes within radius
             bool Allowed(int x, int y)
             {
                 if (allowed[x, y] == 0)
                 {
-                    var t = flags[x, y];
-                    bool ok = Walkable(t);
-                    if (ok && (t & NodeType.ForceAllowPathfinding) == 0)
-                        for (int i = Mathf.Max(x - r, 0); ok && i <= Mathf.Min(x + r, w - 1); i++)
-                            for (int j = Mathf.Max(y - r, 0); ok && j <= Mathf.Min(y + r, h - 1); j++)
-                                if ((i - x) * (i - x) + (j - y) * (j - y) <= r * r && !Walkable(flags[i, j]))
-                                    ok = false;
-                    allowed[x, y] = (sbyte)(ok ? 1 : -1);
+                    var nodeType = flags[x, y];
+                    bool isAllowed = Walkable(nodeType);
+                    if (isAllowed && (nodeType & NodeType.ForceAllowPathfinding) == 0)
+                        for (int nearX = Mathf.Max(x - radius, 0); isAllowed && nearX <= Mathf.Min(x + radius, width - 1); nearX++)
+                            for (int nearY = Mathf.Max(y - radius, 0); isAllowed && nearY <= Mathf.Min(y + radius, height - 1); nearY++)
+                                if ((nearX - x) * (nearX - x) + (nearY - y) * (nearY - y) <= radius * radius && !Walkable(flags[nearX, nearY]))
+                                    isAllowed = false;
+                    allowed[x, y] = (sbyte)(isAllowed ? 1 : -1);
                 }
                 return allowed[x, y] > 0;
             }
@@ -127,28 +127,28 @@ namespace BELVONO.Pathfinding
             // Octile distance
             int Heuristic(int x, int y)
             {
-                int dx = Mathf.Abs(x - tx), dy = Mathf.Abs(y - ty);
-                return 10 * (dx + dy) - 6 * Mathf.Min(dx, dy);
+                int distanceX = Mathf.Abs(x - targetX), distanceY = Mathf.Abs(y - targetY);
+                return 10 * (distanceX + distanceY) - 6 * Mathf.Min(distanceX, distanceY);
             }
 
-            if (!Allowed(sx, sy) || !Allowed(tx, ty))
+            if (!Allowed(startX, startY) || !Allowed(targetX, targetY))
                 return null;
 
-            cost[sx, sy] = 1;
-            open.Enqueue(sx + sy * w, Heuristic(sx, sy));
+            cost[startX, startY] = 1;
+            open.Enqueue(startX + startY * width, Heuristic(startX, startY));
             while (open.TryDequeue(out int index, out _))
             {
-                int x = index % w, y = index / w;
+                int x = index % width, y = index / width;
                 if (closed[x, y])
                     continue;
 
-                if (x == tx && y == ty)
+                if (x == targetX && y == targetY)
                 {
                     var path = new List<Node>();
-                    for (int k = index; ; k = from[k % w, k / w])
+                    for (int pathIndex = index; ; pathIndex = from[pathIndex % width, pathIndex / width])
                     {
-                        path.Add(grid[k % w, k / w]);
-                        if (k == sx + sy * w)
+                        path.Add(grid[pathIndex % width, pathIndex / width]);
+                        if (pathIndex == startX + startY * width)
                             break;
                     }
                     path.Reverse();
@@ -156,25 +156,25 @@ namespace BELVONO.Pathfinding
                 }
 
                 closed[x, y] = true;
-                for (int dx = -1; dx <= 1; dx++)
+                for (int stepX = -1; stepX <= 1; stepX++)
                 {
-                    for (int dy = -1; dy <= 1; dy++)
+                    for (int stepY = -1; stepY <= 1; stepY++)
                     {
-                        int nx = x + dx, ny = y + dy;
-                        if ((dx == 0 && dy == 0) || nx < 0 || ny < 0 || nx >= w || ny >= h || closed[nx, ny] || !Allowed(nx, ny))
+                        int neighbourX = x + stepX, neighbourY = y + stepY;
+                        if ((stepX == 0 && stepY == 0) || neighbourX < 0 || neighbourY < 0 || neighbourX >= width || neighbourY >= height || closed[neighbourX, neighbourY] || !Allowed(neighbourX, neighbourY))
                             continue;
 
                         // A diagonal step does not slip between two unwalkable nodes
-                        if (dx != 0 && dy != 0 && (!Walkable(flags[nx, y]) || !Walkable(flags[x, ny])))
+                        if (stepX != 0 && stepY != 0 && (!Walkable(flags[neighbourX, y]) || !Walkable(flags[x, neighbourY])))
                             continue;
 
-                        int c = cost[x, y] + (dx != 0 && dy != 0 ? 14 : 10);
-                        if (cost[nx, ny] != 0 && c >= cost[nx, ny])
+                        int newCost = cost[x, y] + (stepX != 0 && stepY != 0 ? 14 : 10);
+                        if (cost[neighbourX, neighbourY] != 0 && newCost >= cost[neighbourX, neighbourY])
                             continue;
 
-                        cost[nx, ny] = c;
-                        from[nx, ny] = index;
-                        open.Enqueue(nx + ny * w, c + Heuristic(nx, ny));
+                        cost[neighbourX, neighbourY] = newCost;
+                        from[neighbourX, neighbourY] = index;
+                        open.Enqueue(neighbourX + neighbourY * width, newCost + Heuristic(neighbourX, neighbourY));
                     }
                 }
             }

@@ -1,12 +1,10 @@
 using UnityEngine;
 
-namespace CIOP
-{
-    // A spawned menu entry
-    public class MenuItem : MonoBehaviour
-    {
-        public MenuItemTemplate template;
-        public Outline outline;
-        public GameObject spawnedPrefab;
-    }
+namespace CIOP {
+	// A spawned menu entry
+	public class MenuItem : MonoBehaviour {
+		public MenuItemTemplate template;
+		public Outline outline;
+		public GameObject spawnedPrefab;
+	}
 }

@@ -1,4 +1,4 @@
-// Any is only a requirement (CHoverable.requiredMode), never a mode to set
+// Any to tylko wymaganie (CHoverable.requiredMode), nigdy tryb do ustawienia
 public enum GameMode
 {
     Designing,
