@@ -40,7 +40,7 @@ public class DesktopMenu : MonoBehaviour, FocusGrabber
         int count = usedMenuItems.Count;
         int columns = 4;
         int cols = count > columns ? columns : count;
-        int rows = Mathf.RoundToInt((float)count / (float)columns + 0.25f);
+        int rows = (count + columns - 1) / columns;
 
         Vector3 sizeOffset = new Vector3(cols * 0.5f - 0.5f, rows * 0.5f - 0.5f, 0.0f);
 
@@ -75,7 +75,7 @@ public class DesktopMenu : MonoBehaviour, FocusGrabber
             Renderer[] rends = target.GetComponentsInChildren<Renderer>();
             foreach (Renderer rend in rends)
             {
-                rend.gameObject.layer |= LayerMask.NameToLayer("MenuItems");
+                rend.gameObject.layer = LayerMask.NameToLayer("MenuItems");
             }
 
             // Aktualizacja teskutu przycisku

@@ -24,7 +24,7 @@ public class SwitchActions : MonoBehaviour
 
     private Vector3 targetDelta;
 
-    private void Start()
+    private void Awake()
     {
         sw.onStateChange += SwitchStateChanged;
     }

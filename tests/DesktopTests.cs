@@ -133,6 +133,8 @@ public class DesktopTests
         Assert.Equal(new Vector3(0.5f, 0, 0.5f).ToString(), desk.transform.position.ToString());
         Assert.True(desk.GetComponent<Rigidbody>().isKinematic);
         Assert.Equal("Tryb interaktywny wyłączony", Object.FindObjectOfType<Tooltip>().tooltipText.text);
+        // The outlines are made anew, not outlines of the old ones: the desk's two and the drawer's own
+        Assert.Equal(3, desk.GetComponentsInChildren<Transform>().Count(t => t.name == "Outline"));
         Start.NoErrors();
     }
 
@@ -201,15 +203,19 @@ public class DesktopTests
     {
         Start.Scene();
         var drawer = Place("Biurko", new Vector3(0.5f, 0, 0.5f)).GetComponent<PropDeprecated>().parts[0];
-        drawer.transform.localPosition += Vector3.right * 0.2f;
+        drawer.transform.localPosition += Vector3.right * 0.4f;
         Vector3 drawerPosition = drawer.transform.position;
+        Place("Krzesło", new Vector3(-0.3f, 0.675f, 0.5f));
+        Assert.Equal(drawer.transform, Start.Find("Chair(Clone)").transform.parent);
         Host.Quit();
         Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "Saves", "default_save.bin")));
 
         Start.Scene(keepSaves: true);
-        var loaded = Object.FindObjectOfType<PropDeprecated>();
+        var loaded = Start.Find("Desk(Clone)").GetComponent<PropDeprecated>();
         Assert.Equal("desk", loaded.template.uniqueIdentifier);
         Assert.Equal(drawerPosition.ToString(), loaded.parts[0].transform.position.ToString());
+        // The chair put on the drawer is on it again
+        Assert.Equal(loaded.parts[0].transform, Start.Find("Chair(Clone)").transform.parent);
         Start.NoErrors();
 
         // A save holding a type from outside the game is refused

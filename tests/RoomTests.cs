@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Threading;
 using BELVONO.Pathfinding;
 using UnityEngine;
@@ -77,6 +79,10 @@ public class RoomTests
         Assert.Equal(5, room.walls[2].transform.childCount);
         Assert.Equal(NodeType.Free, Flags(-1f, -1.5f));
         Assert.Equal(NodeType.Obstruction, Flags(-1.8f, -1.5f));
+
+        // A rooms list holding a type from outside the game is refused
+        Utils.Serialize(new List<System.Version> { new System.Version(1, 0) }, Path.Combine(Application.persistentDataPath, "saves", "rooms_list.bin"));
+        Assert.Throws<SerializationException>(() => room.ListRooms());
     }
 
     [Fact]

@@ -180,6 +180,13 @@ public class VRTests
         Assert.True(put.gameObject.activeSelf);
         Near(new Vector3(0, 2, 3), put.transform.position);
         Assert.Equal("Tablica", put.GetComponentInChildren<Text>().text);
+
+        // One put with a timeout hides when the time is up, counted from when it was put
+        var timed = Tooltip.PutTooltip("Kreda", new Vector3(1, 2, 3), 2);
+        Start.Run("frames 90");
+        Assert.True(timed.gameObject.activeSelf);
+        Start.Run("frames 20");
+        Assert.False(timed.gameObject.activeSelf);
         Start.NoErrors();
     }
 }

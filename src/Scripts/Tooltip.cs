@@ -76,7 +76,7 @@ public class Tooltip : MonoBehaviour
     public static Tooltip PutTooltip (string message, Vector3 position, float timeout = 0)
     {
         var tt = Instantiate(playerTooltip).GetComponent<Tooltip>();
-        tt.timeoutTime = timeout;
+        tt.timeoutTime = timeout == 0 ? 0 : Time.time + timeout;
         tt.tooltipText.text = message;
         tt.gameObject.SetActive(true);
         tt.transform.position = position;

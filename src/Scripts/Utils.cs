@@ -104,7 +104,7 @@ public static class Utils
     public static void Serialize<T>(T obj, string file_path)
         where T : class
     {
-        var fs = new FileStream(file_path, FileMode.Create);
+        using var fs = new FileStream(file_path, FileMode.Create);
         var formatter = new BinaryFormatter();
         formatter.Serialize(fs, obj);
         fs.Close();
@@ -113,8 +113,9 @@ public static class Utils
     public static T Deserialize<T>(string file_path)
         where T : class
     {
-        var fs = new FileStream(file_path, FileMode.Open);
+        using var fs = new FileStream(file_path, FileMode.Open);
         var formatter = new BinaryFormatter();
+        formatter.Binder = new GameStateManager.SaveFileBinder();
         T obj = formatter.Deserialize(fs) as T;
         fs.Close();
         return obj;

@@ -10,6 +10,7 @@ public class Outline : MonoBehaviour
     public List<MeshRenderer> outlineRenderers = new List<MeshRenderer>();
 
     bool isHidden = true;
+    bool ownsMaterial;
 
     public static Outline AddOutline (GameObject obj, Material outlineMaterial = null)
     {
@@ -20,6 +21,7 @@ public class Outline : MonoBehaviour
         }
 
         outline = obj.AddComponent<Outline>();
+        outline.ownsMaterial = outlineMaterial == null;
         outline.outlineMaterial = outlineMaterial ?? new Material(Shader.Find("Valve/VR/Silhouette"));
         outline.SetColor(Color.white);
         outline.SetWidth(0.01f);
@@ -44,7 +46,7 @@ public class Outline : MonoBehaviour
         {
             var outRender = outlineRenderers[i];
             outlineRenderers.Remove(outRender);
-            Destroy(outRender);
+            Destroy(outRender.gameObject);
         }
 
         CreateOutlineRenderers();
@@ -55,14 +57,17 @@ public class Outline : MonoBehaviour
         var renderers = gameObject.GetComponentsInChildren<MeshRenderer>();
         foreach(var rend in renderers)
         {
+            // other outlines' renderers get no outline of their own
+            if(rend.name == "Outline") continue;
+
+            var filter = rend.GetComponent<MeshFilter>();
+            if(filter == null) continue;
+
             var outlineObject = new GameObject("Outline");
             outlineObject.transform.parent = rend.transform;
             outlineObject.transform.localPosition = Vector3.zero;
             outlineObject.transform.localRotation = Quaternion.identity;
             outlineObject.transform.localScale = Vector3.one;
-
-            var filter = rend.GetComponent<MeshFilter>();
-            if(filter == null) continue;
 
             var outlineFilter = outlineObject.AddComponent<MeshFilter>();
 
@@ -70,10 +75,18 @@ public class Outline : MonoBehaviour
 
             var outlineRend = outlineObject.AddComponent<MeshRenderer>();
             outlineRend.sharedMaterial = outlineMaterial;
-            outlineRend.enabled = false;
+            outlineRend.enabled = !isHidden;
 
 
             outlineRenderers.Add(outlineRend);
+        }
+    }
+
+    void OnDestroy ()
+    {
+        if(ownsMaterial)
+        {
+            Destroy(outlineMaterial);
         }
     }
 

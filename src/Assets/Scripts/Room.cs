@@ -113,7 +113,8 @@ public class Room : Singleton<Room>
 
     public void OnApplicationQuit()
     {
-        SaveRoom();
+        if (!string.IsNullOrEmpty(_uniqueIdentifier))
+            SaveRoom();
     }
 
     public void DestroyRoom()
@@ -172,6 +173,12 @@ public class Room : Singleton<Room>
 
     public void LoadRoom(RoomSave save)
     {
+        if (save == null)
+        {
+            Debug.LogError("Room save not found");
+            return;
+        }
+
         DestroyRoom();
 
         CreateRoom(Vector3.zero, save.dimensions, save.name, save.uniqueIdentifier, false);

@@ -107,15 +107,20 @@ public class VirtualMenu : Singleton<VirtualMenu>, FocusGrabber {
 		transform.position = Vector3.SmoothDamp(transform.position, CPlayer.Hmd.FeetPosition + desiredPos, ref posVelocity, 0.3f);
 		
 		MenuItem highlightedItem = null;
+		float highlightedDist = 0.18f;
 		for (int i = 0; i < spawnedMenuItems.Count; i++) {
 			MenuItem item = spawnedMenuItems[i];
 			float distFromHand = Vector3.Distance(currentHand.transform.position, item.transform.position);
 			float scale = Utils.Map(distFromHand, 0.15f, 0.6f, 0.15f, 0.1f);
 			item.spawnedPrefab.transform.localScale = Vector3.one * scale;
 
-			if (distFromHand < 0.18f) {
+			if (distFromHand < highlightedDist) {
+				if (highlightedItem != null) {
+					highlightedItem.outline.Hide();
+				}
 				item.outline.Show();
 				highlightedItem = item;
+				highlightedDist = distFromHand;
 			} else {
 				item.outline.Hide();
 			}

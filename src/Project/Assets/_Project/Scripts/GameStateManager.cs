@@ -139,6 +139,8 @@ public class GameStateManager : Singleton<GameStateManager>
 
         Debug.Log("Loading " + savedProps.Count + " props");
 
+        List<PropDeprecated> loadedProps = new List<PropDeprecated>();
+        Dictionary<PropDeprecated, string> loadedParents = new Dictionary<PropDeprecated, string>();
         foreach (var savedProp in savedProps)
         {
             // szukanie szablonu w MenuManager dla danego id
@@ -166,6 +168,24 @@ public class GameStateManager : Singleton<GameStateManager>
                 if (part)
                 {
                     part.transform.localPosition = partDat.Value;
+                }
+            }
+
+            loadedProps.Add(prop);
+            if (savedProp.parent != null)
+                loadedParents.Add(prop, savedProp.parent);
+        }
+
+        // przypięcie propsów do części innych propsów, na których stały
+        foreach (var parentDat in loadedParents)
+        {
+            foreach (var parentProp in loadedProps)
+            {
+                var part = FindPartByIdentifier(parentProp, parentDat.Value);
+                if (part)
+                {
+                    parentDat.Key.transform.parent = part.transform;
+                    break;
                 }
             }
         }
@@ -220,7 +240,7 @@ public class GameStateManager : Singleton<GameStateManager>
     }
 
     // Ogranicza typy odczytywane z pliku zapisu do typów gry i kolekcji generycznych
-    private sealed class SaveFileBinder : SerializationBinder
+    internal sealed class SaveFileBinder : SerializationBinder
     {
         public override System.Type BindToType(string assemblyName, string typeName)
         {

@@ -21,7 +21,7 @@ public class HandToolManagerDesktop : HandToolManager
             return;
         }
 
-        if (currentHandTool != null && currentHandTool.targetObject != null)
+        if (currentHandTool != null)
         {
             // Raycast do określenia punktu uderzenia na powierzchnię pod myszką
             float maxDist = 200.0f;
@@ -33,7 +33,7 @@ public class HandToolManagerDesktop : HandToolManager
             {
                 if (Vector3.Dot(hit.normal, Vector3.up) > 0.5f
                     && hit.distance < maxDist
-                    && !hit.collider.transform.IsChildOf(currentHandTool.targetObject.transform))
+                    && (currentHandTool.targetObject == null || !hit.collider.transform.IsChildOf(currentHandTool.targetObject.transform)))
                 {
                     maxDist = hit.distance;
                     hitCollider = hit.collider;
