@@ -20,21 +20,21 @@ public class FloorVisualizer : Singleton<FloorVisualizer>
 
         transform.localScale = new Vector3(realWidth, 1, realDepth);
 
-        short store_width = (short)Mathf.RoundToInt(realWidth / scale);
-        short store_height = (short)Mathf.RoundToInt(realDepth / scale);
+        short gridWidth = (short)Mathf.RoundToInt(realWidth / scale);
+        short gridHeight = (short)Mathf.RoundToInt(realDepth / scale);
 
-        grid = new Node[store_width, store_height];
-        for (short i = 0; i < store_width; i++)
+        grid = new Node[gridWidth, gridHeight];
+        for (short i = 0; i < gridWidth; i++)
         {
-            for (short j = 0; j < store_height; j++)
+            for (short j = 0; j < gridHeight; j++)
             {
                 grid[i, j] = new Node(new Vector2Int(i, j));
             }
         }
 
-        Debug.Log("Floor visualizer nodes: " + store_width * store_height);
+        Debug.Log("Floor visualizer nodes: " + gridWidth * gridHeight);
         pathfinding = new AStar();
-        gridTexture = new Texture2D(store_width, store_height, TextureFormat.RGBA32, false, false);
+        gridTexture = new Texture2D(gridWidth, gridHeight, TextureFormat.RGBA32, false, false);
         gridTexture.filterMode = FilterMode.Point;
         target.sharedMaterial.mainTexture = gridTexture;
         UpdateTexture();
@@ -232,7 +232,7 @@ public class FloorVisualizer : Singleton<FloorVisualizer>
             }
     }
 
-    public void SchedulehAsyncDisplayPath(Vector3 startPosInWorld, Vector3 targetPosInWorld, float radiusInMeters)
+    public void ScheduleAsyncDisplayPath(Vector3 startPosInWorld, Vector3 targetPosInWorld, float radiusInMeters)
     {
         if (!pathfinding.IsAsyncPathWorking() && !pathfinding.IsAsyncPathReady())
         {
@@ -294,8 +294,8 @@ public class FloorVisualizer : Singleton<FloorVisualizer>
             if (node.IsFree())
                 freeCells++;
         }
-        float totalLenth = Mathf.Sqrt(freeCells) * scale;
-        return totalLenth * totalLenth;
+        float totalLength = Mathf.Sqrt(freeCells) * scale;
+        return totalLength * totalLength;
     }
 
     public void HideAll()

@@ -41,7 +41,7 @@ public class PropPathUpdater : Singleton<PropPathUpdater>
             }
 
             radius = person.propTemplate.pathSize * 0.5f;
-            FloorVisualizer.instance.SchedulehAsyncDisplayPath(person.transform.position, door.transform.position, radius);
+            FloorVisualizer.instance.ScheduleAsyncDisplayPath(person.transform.position, door.transform.position, radius);
             working = true;
             return;
         }

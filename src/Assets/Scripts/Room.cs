@@ -145,17 +145,17 @@ public class Room : Singleton<Room>
         var roomSave = GetRoomSave();
 
         var rooms = ListRooms();
-        bool saveRoomsList = false;
+        bool roomListed = false;
         foreach (var room in rooms)
         {
             //Room already there, don't save the list
             if (room.uniqueIdentifier == uniqueIdentifier)
             {
-                saveRoomsList = true;
+                roomListed = true;
                 break;
             }
         }
-        if (!saveRoomsList)
+        if (!roomListed)
         {
             rooms.Add(roomSave.basic_save);
             Utils.Serialize(rooms, roomListPath);

@@ -87,10 +87,10 @@ public class CInputVR : CInput {
 }
 
 public class CInputDesktop : CInput {
-	private Vector2 mouseCummulativeScroll;
+	private Vector2 mouseCumulativeScroll;
 
 	public override void Update() {
-		mouseCummulativeScroll += new Vector2(Input.mouseScrollDelta.y, Input.mouseScrollDelta.y) * 0.25f;
+		mouseCumulativeScroll += new Vector2(Input.mouseScrollDelta.y, Input.mouseScrollDelta.y) * 0.25f;
 	}
 
 	public override bool PrimaryButton() { return Input.GetMouseButton(0); }
@@ -105,7 +105,7 @@ public class CInputDesktop : CInput {
 	public override bool MenuButtonDown() { return Input.GetKeyDown(KeyCode.Escape); }
 	public override bool MenuButtonUp() { return Input.GetKeyUp(KeyCode.Escape); }
 
-	public override Vector2 PrimaryAxis() { return mouseCummulativeScroll; }
+	public override Vector2 PrimaryAxis() { return mouseCumulativeScroll; }
 
 	public override bool PrimaryAxisActive() { return true; }
 	public override bool PrimaryAxisDown() { return false; }
