@@ -90,7 +90,7 @@ public class DesktopMenu : MonoBehaviour, FocusGrabber
                 }
             }.AddComponent<TextMesh>();
             textMesh.characterSize = 0.005f;
-            textMesh.fontSize = (int)(48.0f);
+            textMesh.fontSize = 48;
             textMesh.anchor = TextAnchor.MiddleCenter;
             textMesh.text = temp.Name;
 

@@ -169,7 +169,7 @@ public static class Utils
             var upB = middlePointB + upOffset;
             cubes.Add(CreateCube(upA, upB, 2.5f - upOffset.y));
         }
-        cube.gameObject.SetActive(false); 
+        cube.SetActive(false); 
         return cubes;
     }
 

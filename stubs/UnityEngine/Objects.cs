@@ -157,7 +157,6 @@ namespace UnityEngine
 
         public int layer;
         public Transform transform => ownTransform;
-        public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.parentTransform == null || transform.parentTransform.gameObject.activeInHierarchy);
         internal bool Doomed => doomed || (transform.parentTransform != null && transform.parentTransform.gameObject.Doomed);

@@ -65,9 +65,9 @@ public class PropDeprecated : MonoBehaviour
                         HandToolManagerVR.instance.SetTool(HandToolType.PlacingObjects, hoverable.hoveredBy, gameObject, template);
                         break;
                     case HandToolType.CreatingWalls:
-                        CreatingWallsHandTool tool = HandToolManagerVR.instance.SetTool(HandToolType.CreatingWalls, hoverable.hoveredBy, gameObject.transform.parent.gameObject, template) as CreatingWallsHandTool;
-                        Vector3 relativePos = transform.position - transform.parent.transform.position;
-                        tool.SetPoint(transform.parent.transform.position - relativePos);
+                        CreatingWallsHandTool tool = HandToolManagerVR.instance.SetTool(HandToolType.CreatingWalls, hoverable.hoveredBy, transform.parent.gameObject, template) as CreatingWallsHandTool;
+                        Vector3 relativePos = transform.position - transform.parent.position;
+                        tool.SetPoint(transform.parent.position - relativePos);
                         tool.targetPointMaxDistance = 0.0f;
                         break;
                 }
@@ -150,9 +150,9 @@ public class PropDeprecated : MonoBehaviour
                 HandToolManagerDesktop.instance.SetTool(HandToolType.PlacingObjects, this.gameObject, null);
                 break;
             case HandToolType.CreatingWalls:
-                CreatingWallsHandTool tool = HandToolManagerDesktop.instance.SetTool(HandToolType.CreatingWalls, gameObject.transform.parent.gameObject, null) as CreatingWallsHandTool;
-                Vector3 relativePos = transform.position - transform.parent.transform.position;
-                tool.SetPoint(transform.parent.transform.position - relativePos);
+                CreatingWallsHandTool tool = HandToolManagerDesktop.instance.SetTool(HandToolType.CreatingWalls, transform.parent.gameObject, null) as CreatingWallsHandTool;
+                Vector3 relativePos = transform.position - transform.parent.position;
+                tool.SetPoint(transform.parent.position - relativePos);
                 tool.targetPointMaxDistance = 0.0f;
                 break;
         }

@@ -91,12 +91,12 @@ public class CPickable : MonoBehaviour {
 
 		switch (connectionType) {
 		case ConnectionType.Fixed:
-			FixedJoint fj = newConnection.proxyHand.transform.gameObject.AddComponent<FixedJoint>();
+			FixedJoint fj = newConnection.proxyHand.AddComponent<FixedJoint>();
 			fj.connectedBody = pickableRigidbody;
 			fj.enablePreprocessing = true;
 			break;
 		case ConnectionType.Spring:
-			SpringJoint sj = newConnection.proxyHand.gameObject.AddComponent<SpringJoint>();
+			SpringJoint sj = newConnection.proxyHand.AddComponent<SpringJoint>();
 			sj.connectedBody = pickableRigidbody;
 			sj.enablePreprocessing = false;
 			sj.maxDistance = 0f;
@@ -116,7 +116,7 @@ public class CPickable : MonoBehaviour {
 	void UpdateConnections () {
 		for (int i = 0; i < connections.Count; i++) {
 			PickableConnection connection = connections[i];
-			Rigidbody proxyRigidbody = connection.proxyHand.transform.GetComponent<Rigidbody>();
+			Rigidbody proxyRigidbody = connection.proxyHand.GetComponent<Rigidbody>();
 
 			if (Time.deltaTime < 0.000001f) {
 				proxyRigidbody.angularVelocity = Vector3.zero;

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class DesktopRaycaster : MonoBehaviour {
 	void Update () {
-		if (Singleton<FocusManager>.instance.HasFocus(null) && CPlayer.DesktopInput.PrimaryButtonDown()) {
+		if (FocusManager.instance.HasFocus(null) && CPlayer.DesktopInput.PrimaryButtonDown()) {
 			float maxDistance = 200f; 
 
 			Ray cursorRay = HandToolManagerDesktop.instance.desktopCamera.ScreenPointToRay(Input.mousePosition);

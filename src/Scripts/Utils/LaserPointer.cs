@@ -1,6 +1,5 @@
 using UnityEngine;
 using Valve.VR.InteractionSystem;
-using Debug = UnityEngine.Debug;
 
 [RequireComponent(typeof(LineRenderer))]
 public class LaserPointer : Singleton<LaserPointer> {

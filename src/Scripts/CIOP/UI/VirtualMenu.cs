@@ -21,7 +21,7 @@ public class VirtualMenu : Singleton<VirtualMenu>, FocusGrabber {
 
 	void Update () {
 		if (spawnedMenuItems.Count == 0) {
-			if (Singleton<FocusManager>.instance.FocusAvailable()) {
+			if (FocusManager.instance.FocusAvailable()) {
 				if ((targetHand & CHandType.Left) != 0 && CPlayer.LeftHand.input.MenuButtonDown()) {
 					currentHand = CPlayer.LeftHand;
 					ShowMenu();
@@ -32,7 +32,7 @@ public class VirtualMenu : Singleton<VirtualMenu>, FocusGrabber {
 			}
 		} else {
 			if (currentHand.input.MenuButtonDown()) {
-				Singleton<FocusManager>.instance.SetFocus(null);
+				FocusManager.instance.SetFocus(null);
 				HideMenu();
 				currentHand = null;
 			} else {
@@ -46,10 +46,10 @@ public class VirtualMenu : Singleton<VirtualMenu>, FocusGrabber {
 			transform.rotation = Quaternion.LookRotation(new Vector3(CPlayer.Hmd.HeadTransform.forward.x, 0, CPlayer.Hmd.HeadTransform.forward.z));
 			transform.position = CPlayer.Hmd.FeetPosition;
 
-			usedMenuItems = Singleton<MenuManager>.instance.rootMenuItems;
+			usedMenuItems = MenuManager.instance.rootMenuItems;
 		}
 
-		Singleton<FocusManager>.instance.SetFocus(this);
+		FocusManager.instance.SetFocus(this);
 
 		float totalAngle = (angleBetweenItems * (usedMenuItems.Count - 1)) / 2f;
 		for (int i = 0; i < usedMenuItems.Count; i++) {
@@ -138,7 +138,7 @@ public class VirtualMenu : Singleton<VirtualMenu>, FocusGrabber {
 				highlightedItem.outline.Hide();
 				GameObject g = highlightedItem.spawnedPrefab;
 				g.transform.parent = null;
-				Singleton<FocusManager>.instance.SetFocus(null);
+				FocusManager.instance.SetFocus(null);
 
 				HandToolManagerVR.instance.SetTool(highlightedItem.template.Tool, currentHand, g, highlightedItem.template);
 				HideMenu();

@@ -87,10 +87,10 @@ public class GameStateManager : Singleton<GameStateManager>
                 sp.transform = new STransform(prop.transform);
 
                 // jeśli prop ma rodzica będącego jedną z jego części - zapisujemy id rodzica
-                if ((UnityEngine.Object)prop.transform.parent)
+                if (prop.transform.parent)
                 {
                     PropPart parentPart = prop.transform.parent.GetComponentInParent<PropPart>();
-                    if ((UnityEngine.Object)parentPart)
+                    if (parentPart)
                     {
                         Debug.Log("Saved prop " + prop.name + " parent " + parentPart.name);
                         sp.parent = parentPart.uniqueIdentifier;
@@ -152,7 +152,7 @@ public class GameStateManager : Singleton<GameStateManager>
             }
 
             // instancjonowanie modelu propsa
-            GameObject obj = (GameObject)Instantiate(template.TargetObject);
+            GameObject obj = Instantiate(template.TargetObject);
             savedProp.transform.ApplyTo(obj.transform);
 
             // dodanie komponentu PropDeprecated i przypisanie szablonu
