@@ -85,30 +85,30 @@ public class PropDeprecated : MonoBehaviour
             pickable.enabled = true;
             transform.parent = null;
 
-            foreach(PropPart prop in parts)
+            foreach(PropPart part in parts)
             {
-                if(prop.makePhysical)
+                if(part.makePhysical)
                 {
-                    var rb = prop.GetComponentInChildren<Rigidbody>();
-                    if(rb == null)
+                    var partRb = part.GetComponentInChildren<Rigidbody>();
+                    if(partRb == null)
                     {
-                        rb = prop.gameObject.AddComponent<Rigidbody>();
+                        partRb = part.gameObject.AddComponent<Rigidbody>();
                     }
-                    rb.isKinematic = false;
-                    prop.transform.parent = null;
+                    partRb.isKinematic = false;
+                    part.transform.parent = null;
 
-                    if(prop.GetComponent<CHoverable>() == null)
+                    if(part.GetComponent<CHoverable>() == null)
                     {
-                        prop.gameObject.AddComponent<CHoverable>();
+                        part.gameObject.AddComponent<CHoverable>();
                     }
-                    prop.GetComponent<CHoverable>().requireFocus = false;
+                    part.GetComponent<CHoverable>().requireFocus = false;
 
-                    if(prop.GetComponent<CPickable>() == null)
+                    if(part.GetComponent<CPickable>() == null)
                     {
-                        prop.gameObject.AddComponent<CPickable>();
+                        part.gameObject.AddComponent<CPickable>();
                     }
 
-                    Outline outline = Outline.GetOutline(prop.gameObject);
+                    Outline outline = Outline.GetOutline(part.gameObject);
                     outline.SetColor(new Color(0.09f, 0.6f, 1.0f));
                 }
             }
@@ -122,19 +122,19 @@ public class PropDeprecated : MonoBehaviour
             pickable.enabled = false;
             transform.parent = originalParent;
 
-            foreach(PropPart prop in parts)
+            foreach(PropPart part in parts)
             {
-                if(prop.makePhysical)
+                if(part.makePhysical)
                 {
-                    var rb = prop.GetComponentInChildren<Rigidbody>();
-                    if(rb == null)
+                    var partRb = part.GetComponentInChildren<Rigidbody>();
+                    if(partRb == null)
                     {
-                        rb = prop.gameObject.AddComponent<Rigidbody>();
+                        partRb = part.gameObject.AddComponent<Rigidbody>();
                     }
-                    rb.isKinematic = true;
-                    prop.transform.parent = prop.originalParent;
+                    partRb.isKinematic = true;
+                    part.transform.parent = part.originalParent;
 
-                    Outline outline = Outline.GetOutline(prop.gameObject);
+                    Outline outline = Outline.GetOutline(part.gameObject);
                     outline.Hide();
                 }
             }
