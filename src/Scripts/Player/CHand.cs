@@ -34,8 +34,8 @@ public class CHand {
 			overlappingColliders[i] = null;
 		}
 
-		Vector3 directionTransform = Quaternion.AngleAxis(30, transform.right) * transform.forward;
-		Vector3 boxCenter = transform.position + directionTransform * 0.09f;
+		Vector3 boxDirection = Quaternion.AngleAxis(30, transform.right) * transform.forward;
+		Vector3 boxCenter = transform.position + boxDirection * 0.09f;
 		Vector3 boxSize = Vector3.one * 0.1f;
 		Quaternion orientation = transform.rotation;
 		Physics.OverlapBoxNonAlloc(boxCenter, boxSize, overlappingColliders, orientation);
